@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace RendaTor.Support.BeamConfiguration.Events
+{
+    /// <summary>
+    /// Asks the main window to install an update.
+    /// </summary>
+    public class UpdateRequestedEvent : PubSubEvent
+    {
+    }
+}
