@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RendaTor.API.DTO;
 using RendaTor.Common;
+using RendaTor.Common.DTO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,8 +22,14 @@ namespace RendaTor.API
     /// </summary>
     public class ApiClient : IDisposable
     {
-        internal string BaseApiUrl = $"{"https://meeting-service.example/"}api/v2/";
+        internal string BaseApiUrl = $"{ApplicationSettings.ApiUrl}api/v2/";
         HttpClient _httpClient = new HttpClient();
+
+        public ApiClient(IApplicationState applicationState) : this()
+        {
+            _httpClient.BaseAddress = new Uri(BaseApiUrl = $"{applicationState.ApiUrl}api/v2/");
+        }
+
         public ApiClient()
         {
             _httpClient.BaseAddress = new Uri(BaseApiUrl);
@@ -384,6 +391,25 @@ namespace RendaTor.API
             catch (Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// Asks the service which Beam group the key opens; an unknown key comes back with Valid
+        /// false and the service's message.
+        /// </summary>
+        public async Task<BeamKeyValidateResponse> ValidateBeamKey(string groupKey)
+        {
+            HttpResponseMessage response;
+            try
+            {
+                response = await _httpClient.PostAsJsonAsync("group/validateKey", new { key = groupKey });
+            }
+            catch (HttpRequestException)
+            {
+                throw new HttpRequestException(ErrorMessages.NoInternetConnection);
+            }
+
+            return await response.Content.ReadAsAsync<BeamKeyValidateResponse>();
         }
 
         #region IDisposable implementation

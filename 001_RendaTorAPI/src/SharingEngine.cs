@@ -85,9 +85,7 @@ namespace RendaTor.API
         {
             var next = Utils.GetTimeStamp();
             var diff = new TimeSpan(next - HeartBeatTimeStamp);
-            // TimeSpan.Seconds is only the seconds component (0 to 59), so it is never above 70
-            // and this check as written never stops the meeting.
-            if (diff.Seconds > 70)
+            if (diff.TotalSeconds > 70)
                 StopMeeting();
         }
 
@@ -119,6 +117,8 @@ namespace RendaTor.API
                 }
 
                 UserContext.Current.MeetingInfo = meeting;
+                // Until the first ping arrives, the heartbeat counts from the start.
+                HeartBeatTimeStamp = Utils.GetTimeStamp();
                 Socket = new SocketEngine(meeting.SocketUrl, hostId);
                 Socket.Open();
 
@@ -170,6 +170,7 @@ namespace RendaTor.API
         {
             IsMeetingStarting = true;
 
+            CaptureEngine.Start();
             SharingTimer.Start();
 
             SharingCursorTimer.Interval = 50;
@@ -188,6 +189,7 @@ namespace RendaTor.API
             if (!IsMeetingStarted)
                 return;
 
+            CaptureEngine.Stop();
             SharingTimer.Stop();
             SharingCursorTimer.Stop();
             // The heartbeat timer is started, not stopped, so a paused meeting can still end
@@ -415,10 +417,9 @@ namespace RendaTor.API
                     for (int k = 0; k < y; k++)
                         Array.Copy(data.BitmapBytes, smallImageTopMargin + k * data.Rect.Width * bytesPerPixel, tileBytes, k * bytesPerTileWidth * bytesPerPixel, x * bytesPerPixel);
 
-                    // The cache index is i + 12*j, so the remainder column i=12 gets the same
-                    // index as column 0 of the next row (12 + 12*j equals 0 + 12*(j+1)). Those
-                    // entries overwrite each other.
-                    int index = i + 12 * j;
+                    // Each tile has its own cache slot, numbered in the order the loops visit
+                    // them, so a first frame fills the cache in slot order.
+                    int index = i * (defaultTileHeight == 0 ? 12 : 13) + j;
                     if (Tiles.Count >= index + 1)
                     {
                         if (!isResized && IsEqual(tileBytes, Tiles[index]))

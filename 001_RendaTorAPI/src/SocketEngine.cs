@@ -4,7 +4,6 @@ using System;
 using RendaTor.Common;
 using Socket = Quobject.SocketIoClientDotNet.Client.Socket;
 using IO = Quobject.SocketIoClientDotNet.Client.IO;
-using RendaTor.WinAPI.Diagnostics;
 
 namespace RendaTor.API
 {

@@ -26,6 +26,9 @@ namespace RendaTor.AutoUpdate
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
     public delegate void UpdateNotFoundCallback();
 
+    [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+    public delegate void UpdateFoundCallback();
+
     /// <summary>
     /// This class provides methods to control WinSparkle and to subscribe
     /// to its events.
@@ -34,7 +37,7 @@ namespace RendaTor.AutoUpdate
     {
         public static void Initialize()
         {
-            var url = "http://updates.example/prod/projector.xml";
+            var url = AppcastUrl;
             var entryAssembly = Assembly.GetExecutingAssembly();
             var company = ((AssemblyCompanyAttribute)entryAssembly.GetCustomAttributes(typeof(AssemblyCompanyAttribute), false)[0]);
             var appName = ((AssemblyProductAttribute)entryAssembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0]);
@@ -49,13 +52,15 @@ namespace RendaTor.AutoUpdate
 
 
             WinSparkleApi.win_sparkle_set_app_details(company.Company, appName.Product, version.ToString(3), appDir, appData);
-            WinSparkleApi.win_sparkle_set_error_callback(
+            // The native library keeps the callbacks, so the delegates are held in fields where
+            // the garbage collector leaves them.
+            WinSparkleApi.win_sparkle_set_error_callback(_errorCallback =
             () =>
             {
                 // nothing
             });
 
-            WinSparkleApi.win_sparkle_set_can_shutdown_callback(() =>
+            WinSparkleApi.win_sparkle_set_can_shutdown_callback(_canShutdownCallback = () =>
             {
                 return true;
             });
@@ -69,14 +74,31 @@ namespace RendaTor.AutoUpdate
 
         public static ShutdownRequestCallback ShutdownCallback { get; set; }
 
+        /// <summary>
+        /// Where the update feed (appcast) is read from.
+        /// </summary>
+        public static string AppcastUrl { get; set; } = "http://updates.example/prod/projector.xml";
+
+        private static ErrorCallback _errorCallback;
+        private static CanShutdownCallback _canShutdownCallback;
+        private static UpdateNotFoundCallback _notFoundCallback;
+        private static UpdateFoundCallback _foundCallback;
+
         public static void Uninitialize()
         {
             WinSparkleApi.win_sparkle_cleanup();
         }
 
-        public static void CheckForUpdates(UpdateNotFoundCallback notFoundCallback)
+        /// <summary>
+        /// The callbacks given replace earlier ones; an error callback given here replaces the
+        /// one that Initialize set.
+        /// </summary>
+        public static void CheckForUpdates(UpdateNotFoundCallback notFoundCallback, UpdateFoundCallback foundCallback = null, ErrorCallback errorCallback = null)
         {
-            WinSparkleApi.win_sparkle_set_did_not_find_update_callback(notFoundCallback);
+            WinSparkleApi.win_sparkle_set_did_not_find_update_callback(_notFoundCallback = notFoundCallback);
+            WinSparkleApi.win_sparkle_set_did_find_update_callback(_foundCallback = foundCallback);
+            if (errorCallback != null)
+                WinSparkleApi.win_sparkle_set_error_callback(_errorCallback = errorCallback);
             WinSparkleApi.win_sparkle_check_update_without_ui();
         }
     }

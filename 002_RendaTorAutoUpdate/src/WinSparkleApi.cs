@@ -55,5 +55,9 @@ namespace RendaTor.AutoUpdate
         [DllImport("WinSparkle.dll", EntryPoint = "win_sparkle_set_did_not_find_update_callback", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
         public static extern void win_sparkle_set_did_not_find_update_callback(
             [MarshalAs(UnmanagedType.FunctionPtr)]UpdateNotFoundCallback callback);
+
+        [DllImport("WinSparkle.dll", EntryPoint = "win_sparkle_set_did_find_update_callback", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
+        public static extern void win_sparkle_set_did_find_update_callback(
+            [MarshalAs(UnmanagedType.FunctionPtr)]UpdateFoundCallback callback);
     }
 }
