@@ -1,6 +1,7 @@
 using Quobject.EngineIoClientDotNet.ComponentEmitter;
 using Quobject.SocketIoClientDotNet.Client;
 using System;
+using System.Collections.Immutable;
 using RendaTor.Common;
 using Socket = Quobject.SocketIoClientDotNet.Client.Socket;
 using IO = Quobject.SocketIoClientDotNet.Client.IO;
@@ -109,7 +110,10 @@ namespace RendaTor.API
                 Timeout = 5000,
                 ReconnectionDelay = 5000,
                 ReconnectionDelayMax = 5000,
-                ReconnectionAttempts = 12
+                ReconnectionAttempts = 12,
+                // WebSocket from the start: under Mono the long-polling transport that the
+                // client starts with loses packets before it upgrades.
+                Transports = ImmutableList.Create("websocket")
             };
 
             _socket = IO.Socket(socketUri, options);

@@ -4,7 +4,6 @@ using NLog;
 using RendaTor.API;
 using RendaTor.Common;
 using RendaTor.Common.DTO;
-using RendaTor.Common.Exceptions;
 
 namespace RendaTor.Support.BeamConfiguration.Models
 {

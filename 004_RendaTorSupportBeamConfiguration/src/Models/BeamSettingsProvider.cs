@@ -3,7 +3,6 @@ using NLog;
 using Prism.Events;
 using RendaTor.API;
 using RendaTor.Common;
-using RendaTor.Common.Extensions;
 using RendaTor.Support.BeamConfiguration.Data;
 using RendaTor.Support.BeamConfiguration.Events;
 

@@ -7,6 +7,7 @@ using Prism.Events;
 using Prism.Services.Dialogs;
 using RendaTor.API;
 using RendaTor.Support.BeamConfiguration.Commands;
+using RendaTor.Support.BeamConfiguration.Data;
 using RendaTor.Support.BeamConfiguration.Events;
 using RendaTor.Support.BeamConfiguration.Models;
 using RendaTor.Support.BeamConfiguration.Utility;

@@ -12,8 +12,10 @@ using Prism.Services.Dialogs;
 using RendaTor.API;
 using RendaTor.Common;
 using RendaTor.Support.BeamConfiguration.Commands;
+using RendaTor.Support.BeamConfiguration.Data;
 using RendaTor.Support.BeamConfiguration.Events;
 using RendaTor.Support.BeamConfiguration.Models;
+using RendaTor.Support.BeamConfiguration.Utility;
 
 namespace RendaTor.Support.BeamConfiguration.ViewModels
 {
