@@ -191,7 +191,7 @@ namespace RendaTor.Tests
                 Updater.AppcastUrl = _service.Main.Url + "updates/" + feed;
                 Updater.Initialize();
                 var check = _updateService.CheckForUpdate(false, true);
-                Assert.True(check.Wait(15000), "the updater did not answer");
+                Assert.True(await Task.WhenAny(check, Task.Delay(15000)) == check, "the updater did not answer");
                 Updater.Uninitialize();
             }
             Assert.Equal(new[] { "available", "not available" }, told);
