@@ -17,9 +17,9 @@ namespace RendaTor.API
         public static void Start()
         {
             SharingEngine.Socket?.On(SocketEvents.AttendeeJoin, (object attendee) =>
-                Attendees = Attendees.Where(a => !SameId(a, attendee)).Append(JToken.FromObject(attendee)).ToList());
+                Attendees = Without(attendee).Append(JToken.FromObject(attendee)).ToList());
             SharingEngine.Socket?.On(SocketEvents.AttendeeLeave, (object attendee) =>
-                Attendees = Attendees.Where(a => !SameId(a, attendee)).ToList());
+                Attendees = Without(attendee).ToList());
         }
 
         public static void UpdateAttendees()
@@ -36,7 +36,10 @@ namespace RendaTor.API
             Attendees = new List<JToken>();
         }
 
-        private static bool SameId(JToken attendee, object other) =>
-            (string)attendee["id"] == (string)JToken.FromObject(other)["id"];
+        private static IEnumerable<JToken> Without(object attendee)
+        {
+            var id = (string)JToken.FromObject(attendee)["id"];
+            return Attendees.Where(a => (string)a["id"] != id);
+        }
     }
 }

@@ -27,11 +27,6 @@ namespace RendaTor.Support.BeamConfiguration
     {
         private static readonly Logger Log = LogManager.GetCurrentClassLogger();
 
-        /// <summary>
-        /// The native updater holds only a pointer to this delegate, so it is kept referenced here.
-        /// </summary>
-        private static ShutdownRequestCallback _shutdownCallback;
-
         public IBeamKeyValidator BeamKeyValidator { get; private set; }
 
         protected override void OnStartup(StartupEventArgs e)
@@ -43,8 +38,8 @@ namespace RendaTor.Support.BeamConfiguration
             ConfigureLogging(logDestinationProvider.FolderPath);
             Log.Info(test ? "Starting in test mode" : "Starting");
 
-            _shutdownCallback = () => Dispatcher.Invoke(Shutdown);
-            Updater.ShutdownCallback = _shutdownCallback;
+            // Set before Initialize, which hands it to the native updater; the property keeps it referenced.
+            Updater.ShutdownCallback = () => Dispatcher.Invoke(Shutdown);
             Updater.Initialize();
 
             var eventAggregator = new EventAggregator();

@@ -19,12 +19,6 @@ namespace RendaTor.Support.BeamConfiguration.Models
 
         private static readonly Logger Log = LogManager.GetCurrentClassLogger();
 
-        // The native updater calls these on its own thread and keeps only raw pointers, so the delegates stay
-        // referenced here until the next check replaces them.
-        private UpdateNotFoundCallback _notFoundCallback;
-        private UpdateFoundCallback _foundCallback;
-        private ErrorCallback _errorCallback;
-
         public event Action UpdateAvailable;
         public event Action UpdateNotAvailable;
 
@@ -46,7 +40,7 @@ namespace RendaTor.Support.BeamConfiguration.Models
         public Task<bool> CheckForUpdate(bool install, bool notify)
         {
             var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            _notFoundCallback = () =>
+            UpdateNotFoundCallback notFound = () =>
             {
                 Log.Debug("No update found");
                 if (notify)
@@ -55,7 +49,7 @@ namespace RendaTor.Support.BeamConfiguration.Models
                 }
                 completion.TrySetResult(false);
             };
-            _foundCallback = () =>
+            UpdateFoundCallback found = () =>
             {
                 Log.Debug("Update found");
                 if (notify)
@@ -64,12 +58,13 @@ namespace RendaTor.Support.BeamConfiguration.Models
                 }
                 completion.TrySetResult(true);
             };
-            _errorCallback = () =>
+            ErrorCallback error = () =>
             {
                 Log.Warn("Update check failed");
                 completion.TrySetResult(false);
             };
-            Updater.CheckForUpdates(_notFoundCallback, _foundCallback, _errorCallback);
+            // The updater keeps the callbacks referenced while the native side holds them.
+            Updater.CheckForUpdates(notFound, found, error);
             return completion.Task;
         }
 
