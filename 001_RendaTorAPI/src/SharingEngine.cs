@@ -227,8 +227,12 @@ namespace RendaTor.API
             // Timers are halted before the socket closes, so no capture tick emits on a closed
             // socket.
             PauseMeeting();
-            Socket.Emit("stop_stream");
+            ManualResetEvent stopped = new ManualResetEvent(false);
+            Socket.Emit("stop_stream", (object result) => stopped.Set());
             Log.Debug("<stop_stream>");
+
+            // Waits up to 2 s for the server ack, because Close drops whatever is still unsent.
+            stopped.WaitOne(2000);
 
             AttendeeListener.Stop();
             Socket.Close();
