@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -50,6 +51,10 @@ namespace RendaTor.Tests
                 var byToken = await client.LoginAsync(null, null, byPassword.user.bearer);
                 Assert.Equal(email, byToken.user.email);
 
+                var accented = $"{Guid.NewGuid():N}@example.test";
+                Assert.Null((await client.RegisterNewUser(accented, "Zoë Host", "sécret1")).error);
+                Assert.Equal(accented, (await client.LoginAsync(accented, "sécret1")).user.email);
+
                 var wrong = await Assert.ThrowsAsync<HttpRequestException>(() => client.LoginAsync(email, "wrong-one"));
                 Assert.Equal(ErrorMessages.InvalidCredentials, wrong.Message);
             }
@@ -78,6 +83,10 @@ namespace RendaTor.Tests
                 Assert.Equal(HttpStatusCode.OK, thirdParty.StatusCode);
                 Assert.Equal(registered.user.id, thirdParty.user.id);
                 Assert.NotEqual(HttpStatusCode.OK, (await client.ThirdPartyAuth("nobody@example.test")).StatusCode);
+
+                // Every request still names the client once.
+                var http = (HttpClient)typeof(ApiClient).GetField("_httpClient", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+                Assert.Single(http.DefaultRequestHeaders.GetValues("Client-App"));
             }
         }
 

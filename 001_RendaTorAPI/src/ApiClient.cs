@@ -45,9 +45,8 @@ namespace RendaTor.API
         {
             if (string.IsNullOrEmpty(authToken))
             {
-                // Encoding.ASCII turns non-ASCII characters into '?'. For example, "a:b" encodes
-                // to "YTpi".
-                byte[] byteArray = Encoding.ASCII.GetBytes($"{username}:{password}");
+                // UTF-8 keeps non-ASCII characters. For example, "a:b" encodes to "YTpi".
+                byte[] byteArray = Encoding.UTF8.GetBytes($"{username}:{password}");
                 _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteArray));
             }
             else
@@ -83,7 +82,7 @@ namespace RendaTor.API
                 try
                 {
                     ApiErrorMessage errorMessage = await response.Content.ReadAsAsync<ApiErrorMessage>();
-                    error = errorMessage.Message;
+                    error = errorMessage.Message ?? error;
                 }
                 catch { }
 
@@ -236,6 +235,7 @@ namespace RendaTor.API
         public async Task<ThirdPartyLoginResponse> ThirdPartyAuth(string code, string provider = "google")
         {
             ThirdPartyLoginResponse result = new ThirdPartyLoginResponse();
+            _httpClient.DefaultRequestHeaders.Remove("Client-App");
             _httpClient.DefaultRequestHeaders.Add("Client-App", $"desktop;Rendator-win;{SystemInformation.ApplicationVersion}");
 
             var data = new { code = code, provider = provider };
@@ -253,6 +253,7 @@ namespace RendaTor.API
         public async Task<LoginResponse> RegisterNewUser(string email, string name, string password)
         {
             LoginResponse result = new LoginResponse();
+            _httpClient.DefaultRequestHeaders.Remove("Client-App");
             _httpClient.DefaultRequestHeaders.Add("Client-App", $"desktop;Rendator-win;{SystemInformation.ApplicationVersion}");
 
             // The service expects a confirmation field; it is filled with the same password.

@@ -56,7 +56,7 @@ namespace RendaTor.API
         private static Rectangle _prevFrameRect;
         private static Rectangle _currentFrameRect;
         private static readonly List<byte[]> Tiles;
-        private static bool _sending;
+        private static int _sending;
         private static bool _initialResize;
 
         public static event Action<Exception> MeetingError;
@@ -227,6 +227,7 @@ namespace RendaTor.API
             // Timers are halted before the socket closes, so no capture tick emits on a closed
             // socket.
             PauseMeeting();
+            HeartBeatTimer.Stop();
             ManualResetEvent stopped = new ManualResetEvent(false);
             Socket.Emit("stop_stream", (object result) => stopped.Set());
             Log.Debug("<stop_stream>");
@@ -252,13 +253,12 @@ namespace RendaTor.API
             Log.Debug($"SharingTimer_Elapsed ENTER (sending = {_sending})");
 
             // Guards against overlapping ticks, because System.Timers fires on pool threads and
-            // one send can wait up to 2 s. The flag is a plain bool, not an atomic check-and-set.
-            if (_sending)
+            // one send can wait up to 2 s. The check and the set are one atomic step.
+            if (Interlocked.CompareExchange(ref _sending, 1, 0) == 1)
                 return;
 
             try
             {
-                _sending = true;
                 SendTiles();
             }
             catch (Exception)
@@ -267,7 +267,7 @@ namespace RendaTor.API
             }
             finally
             {
-                _sending = false;
+                _sending = 0;
             }
 
             Log.Debug($"SharingTimer_Elapsed LEAVE (sending = {_sending})");
