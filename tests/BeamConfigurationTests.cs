@@ -186,7 +186,7 @@ namespace RendaTor.Tests
             var told = new List<string>();
             _updateService.UpdateAvailable += () => told.Add("available");
             _updateService.UpdateNotAvailable += () => told.Add("not available");
-            foreach (var feed in new[] { "newer.xml", "current.xml" })
+            foreach (var feed in new[] { "later.xml", "current.xml" })
             {
                 Updater.AppcastUrl = _service.Main.Url + "updates/" + feed;
                 Updater.Initialize();

@@ -31,7 +31,7 @@ namespace RendaTor.Tests
 
         private static string FindRoot()
         {
-            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            var dir = Path.GetDirectoryName(typeof(ServiceFixture).Assembly.Location);
             while (!File.Exists(Path.Combine(dir, "RendaTor.sln")))
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             return dir;

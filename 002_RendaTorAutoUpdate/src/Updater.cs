@@ -38,7 +38,7 @@ namespace RendaTor.AutoUpdate
         public static void Initialize()
         {
             var url = AppcastUrl;
-            var entryAssembly = Assembly.GetExecutingAssembly();
+            var entryAssembly = Assembly.GetEntryAssembly();
             var company = ((AssemblyCompanyAttribute)entryAssembly.GetCustomAttributes(typeof(AssemblyCompanyAttribute), false)[0]);
             var appName = ((AssemblyProductAttribute)entryAssembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0]);
             var version = entryAssembly.GetName().Version;
