@@ -57,6 +57,10 @@ namespace RendaTor.Support.BeamConfiguration.Models
             {
                 throw new Exception("Failed to restart Beam service", ex);
             }
+            finally
+            {
+                service.Dispose();
+            }
         }
     }
 }
