@@ -64,18 +64,18 @@ namespace RendaTor.API
             }
             catch (HttpRequestException)
             {
-                error = "Internet connection is required to use RendaTor";
+                error = ErrorMessages.NoInternetConnection;
                 throw new HttpRequestException(error);
             }
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                error = "Something went wrong. Please try again later";
+                error = ErrorMessages.SomethingWentWrong;
                 // The message precedence is server message, then the 403 text, then the generic
                 // text.
                 if (response.StatusCode == HttpStatusCode.Forbidden)
                 {
-                    error = "Invalid username or password";
+                    error = ErrorMessages.InvalidCredentials;
                 }
                 // A body that is missing or does not parse as ApiErrorMessage leaves the fallback
                 // text in place, because the null dereference or parse error is swallowed here.
@@ -108,7 +108,7 @@ namespace RendaTor.API
             }
             catch (HttpRequestException)
             {
-                error = "Internet connection is required to use RendaTor";
+                error = ErrorMessages.NoInternetConnection;
                 throw new HttpRequestException(error);
             }
 
@@ -120,7 +120,7 @@ namespace RendaTor.API
                 error = errorMessage.Message;
                 // Gives callers a distinct exception type, so they can prompt for an upgrade
                 // rather than show a generic error.
-                if (errorMessage.Error == "upgrade_required")
+                if (errorMessage.Error == UpgradeRequiredException.Error)
                 {
                     throw new UpgradeRequiredException(error);
                 }

@@ -117,7 +117,7 @@ namespace RendaTor.API
                 {
                     TimeStamp = Utils.GetTimeStamp(),
                     ClientId = ApplicationSettings.ApplicationId,
-                    EventName = "ux-interaction",
+                    EventName = TrackingEvents.UxInteraction,
                     App = new ApplicationEventObject(),
                     State = new StateEventObject(),
                     System = new SystemEventObject(),

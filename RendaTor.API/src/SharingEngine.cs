@@ -122,28 +122,28 @@ namespace RendaTor.API
                 Socket = new SocketEngine(meeting.SocketUrl, hostId);
                 Socket.Open();
 
-                Socket.On("ready", () =>
+                Socket.On(SocketEvents.Ready, () =>
                 {
                     // Reads a local copy, because StopMeeting can set Socket to null between the
                     // check and the call.
                     var socket = Socket;
                     if (socket == null) return;
 
-                    socket.Emit("init", initResponse =>
+                    socket.Emit(SocketEvents.Init, initResponse =>
                     {
                         if (!initResponse.IsResponseSuccess())
-                            Log.Debug($"<{"init"}> failed.");
+                            Log.Debug($"<{SocketEvents.Init}> failed.");
 
-                        Socket?.Emit("start_stream", startStreamResponse =>
+                        Socket?.Emit(SocketEvents.StartStream, startStreamResponse =>
                         {
-                            Log.Debug($"<start_stream>");
+                            Log.Debug($"<{SocketEvents.StartStream}>");
                             var result = (startStreamResponse as JObject)?.ToObject<StartStreamResponse>();
                             if (result?.host.status != "connected")
-                                Log.Debug($"<{"init"}> failed.");
+                                Log.Debug($"<{SocketEvents.Init}> failed.");
 
                             var overlayMessage = new IconOverlayMessage {Type = "mouse"}.ToJObject();
-                            Socket?.Emit("overlay_set", overlayMessage);
-                            Log.Debug($"<{"overlay_set"}> {overlayMessage}");
+                            Socket?.Emit(SocketEvents.SetOverlay, overlayMessage);
+                            Log.Debug($"<{SocketEvents.SetOverlay}> {overlayMessage}");
 
                             // Clearing this makes the first frame go out as resize_stream, which
                             // carries the full tile set and the stream dimensions.
@@ -229,8 +229,8 @@ namespace RendaTor.API
             PauseMeeting();
             HeartBeatTimer.Stop();
             ManualResetEvent stopped = new ManualResetEvent(false);
-            Socket.Emit("stop_stream", (object result) => stopped.Set());
-            Log.Debug("<stop_stream>");
+            Socket.Emit(SocketEvents.StopStream, (object result) => stopped.Set());
+            Log.Debug($"<{SocketEvents.StopStream}>");
 
             // Waits up to 2 s for the server ack, because Close drops whatever is still unsent.
             stopped.WaitOne(2000);
@@ -281,8 +281,8 @@ namespace RendaTor.API
             if (CaptureEngine.GetCursorData(new Rectangle(_currentFrameRect.Left, _currentFrameRect.Top, _currentFrameRect.Width, _currentFrameRect.Height)) is CursorData cursorData)
             {
                 var jsonData = cursorData.ToOverlayMessage(ts, _currentFrameRect).ToJObject();
-                Log.Debug($"<{"overlay_update"}>: {jsonData}.");
-                Socket?.Emit("overlay_update",
+                Log.Debug($"<{SocketEvents.UpdateOverlay}>: {jsonData}.");
+                Socket?.Emit(SocketEvents.UpdateOverlay,
                     (object result) =>
                     {
                         Log.Debug(result.IsResponseSuccess() ? "Overlay sent." : "Overlay failed.");
@@ -314,9 +314,9 @@ namespace RendaTor.API
             if (_prevFrameRect != _currentFrameRect || !_initialResize)
             {
                 Log.Debug(
-                    $"#{"resize_stream"} <{"resize_stream"}> Sending {tiles.Count} tiles. TimeStamp: {curTime}. Width: {_currentFrameRect.Width}. Height: {_currentFrameRect.Height}.");
+                    $"#{SocketEvents.ResizeStream} <{SocketEvents.ResizeStream}> Sending {tiles.Count} tiles. TimeStamp: {curTime}. Width: {_currentFrameRect.Width}. Height: {_currentFrameRect.Height}.");
 
-                Socket?.Emit("resize_stream",
+                Socket?.Emit(SocketEvents.ResizeStream,
                     (object result) =>
                     {
                         sent.Set();
@@ -331,7 +331,7 @@ namespace RendaTor.API
                         TimeStamp = curTime
                     }.ToJObject());
                 Log.Debug(
-                    $"#{"resize_stream"} <{"resize_stream"}> Sent {tiles.Count} tiles. TimeStamp: {curTime}. Width: {_currentFrameRect.Width}. Height: {_currentFrameRect.Height}.");
+                    $"#{SocketEvents.ResizeStream} <{SocketEvents.ResizeStream}> Sent {tiles.Count} tiles. TimeStamp: {curTime}. Width: {_currentFrameRect.Width}. Height: {_currentFrameRect.Height}.");
 
                 _prevFrameRect = _currentFrameRect;
             }
@@ -342,9 +342,9 @@ namespace RendaTor.API
                 if (!tiles.Any())
                     return;
 
-                Log.Debug($"#{"meeting_frame"} Sending {tiles.Count} tiles. TimeStamp: {curTime}.");
+                Log.Debug($"#{SocketEvents.MeetingFrame} Sending {tiles.Count} tiles. TimeStamp: {curTime}.");
 
-                Socket?.Emit("meeting_frame",
+                Socket?.Emit(SocketEvents.MeetingFrame,
                     (object result) =>
                     {
                         sent.Set();
@@ -355,7 +355,7 @@ namespace RendaTor.API
                         TimeStamp = curTime
                     }.ToJObject());
 
-                Log.Debug($"#{"meeting_frame"} Sent {tiles.Count} tiles. TimeStamp: {curTime}.");
+                Log.Debug($"#{SocketEvents.MeetingFrame} Sent {tiles.Count} tiles. TimeStamp: {curTime}.");
             }
 
             Log.Debug($"SendTiles LEAVE");

@@ -157,7 +157,7 @@ namespace RendaTor.API
 
             // Answers the server "ping" and records when it arrived; SharingEngine uses that time
             // for its heartbeat check.
-            _socket.On("ping", new PingListener(delegate (object data, object cb)
+            _socket.On(SocketEvents.Ping, new PingListener(delegate (object data, object cb)
             {
                 var cbasync = (IAck)cb;
 
