@@ -383,19 +383,18 @@ namespace RendaTor.API
                 data.BitsPerPixel = 32;
 
             int bytesPerPixel = data.BitsPerPixel / 8;
-            // Despite the names, these hold pixel counts per tile, not byte counts.
-            int bytesPerTileWidth = data.Rect.Width / 12;
-            int bytesPerTileHeight = data.Rect.Height / 12;
-            int defaultTileWidth = data.Rect.Width - (bytesPerTileWidth * 12);
-            int defaultTileHeight = data.Rect.Height - (bytesPerTileHeight * 12);
+            int tileWidth = data.Rect.Width / 12;
+            int tileHeight = data.Rect.Height / 12;
+            int lastColumnWidth = data.Rect.Width - (tileWidth * 12);
+            int lastRowHeight = data.Rect.Height - (tileHeight * 12);
 
             // Bitmap stride must be a multiple of 4 bytes. Example: 83 px * 4 bytes = 332, which
             // stays 332.
-            int fullDataLineLength = ((bytesPerTileWidth * bytesPerPixel + 3) / 4) * 4;
+            int fullDataLineLength = ((tileWidth * bytesPerPixel + 3) / 4) * 4;
 
             // Every buffer has full-tile size, so the smaller edge tiles leave trailing bytes
             // unused.
-            int fullWidthBufferSize = bytesPerTileWidth * bytesPerTileHeight * bytesPerPixel;
+            int fullWidthBufferSize = tileWidth * tileHeight * bytesPerPixel;
 
             GCHandle gcHandle = new GCHandle();
 
@@ -403,27 +402,27 @@ namespace RendaTor.API
 
             for (int i = 0; i <= 12; i++)
             {
-                if (i == 12 && defaultTileWidth == 0)
+                if (i == 12 && lastColumnWidth == 0)
                     continue;
 
-                int x = i < 12 ? bytesPerTileWidth : defaultTileWidth;
+                int width = i < 12 ? tileWidth : lastColumnWidth;
 
                 for (int j = 0; j <= 12; j++)
                 {
-                    if (j == 12 && defaultTileHeight == 0)
+                    if (j == 12 && lastRowHeight == 0)
                         continue;
 
-                    int y = j < 12 ? bytesPerTileHeight : defaultTileHeight;
+                    int height = j < 12 ? tileHeight : lastRowHeight;
                     byte[] tileBytes = new byte[fullWidthBufferSize];
 
-                    int smallImageTopMargin = j * bytesPerTileHeight * data.Rect.Width * bytesPerPixel + i * bytesPerTileWidth * bytesPerPixel;
+                    int tileOffset = j * tileHeight * data.Rect.Width * bytesPerPixel + i * tileWidth * bytesPerPixel;
 
-                    for (int k = 0; k < y; k++)
-                        Array.Copy(data.BitmapBytes, smallImageTopMargin + k * data.Rect.Width * bytesPerPixel, tileBytes, k * bytesPerTileWidth * bytesPerPixel, x * bytesPerPixel);
+                    for (int k = 0; k < height; k++)
+                        Array.Copy(data.BitmapBytes, tileOffset + k * data.Rect.Width * bytesPerPixel, tileBytes, k * tileWidth * bytesPerPixel, width * bytesPerPixel);
 
                     // Each tile has its own cache slot, numbered in the order the loops visit
                     // them, so a first frame fills the cache in slot order.
-                    int index = i * (defaultTileHeight == 0 ? 12 : 13) + j;
+                    int index = i * (lastRowHeight == 0 ? 12 : 13) + j;
                     if (Tiles.Count >= index + 1)
                     {
                         if (!isResized && IsEqual(tileBytes, Tiles[index]))
@@ -439,19 +438,19 @@ namespace RendaTor.API
                         // the Bitmap exists.
                         gcHandle = GCHandle.Alloc(tileBytes, GCHandleType.Pinned);
 
-                        using (var bmp = new Bitmap(x, y, fullDataLineLength, PixelFormat.Format32bppArgb, gcHandle.AddrOfPinnedObject()))
+                        using (var bmp = new Bitmap(width, height, fullDataLineLength, PixelFormat.Format32bppArgb, gcHandle.AddrOfPinnedObject()))
                         {
                             var img = bmp.ToByteArray(ImageFormat.Jpeg);
 
                             result.Add(new Tile
                             {
                                 Id = "t_" + i + "_" + j,
-                                Width = x,
-                                Height = y,
-                                OriginalWidth = x,
-                                OriginalHeight = y,
-                                Left = i * bytesPerTileWidth,
-                                Top = j * bytesPerTileHeight,
+                                Width = width,
+                                Height = height,
+                                OriginalWidth = width,
+                                OriginalHeight = height,
+                                Left = i * tileWidth,
+                                Top = j * tileHeight,
                                 TimeStamp = timeStamp,
                                 ImageBase64 = Convert.ToBase64String(img)
                             });
