@@ -227,8 +227,7 @@ namespace RendaTor.API
                 roomNameResponse = await response.Content.ReadAsAsync<RoomNameResponse>();
             }
 
-            HttpStatusCode code = response.StatusCode;
-            roomNameResponse.StatusCode = code;
+            roomNameResponse.StatusCode = response.StatusCode;
             return roomNameResponse;
         }
 
@@ -321,7 +320,7 @@ namespace RendaTor.API
                 // The CRM calls take the token from UserContext and need a signed-in user.
                 _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", UserContext.Current.UserInfo.bearer);
 
-                var response = await _httpClient.PostAsJsonAsync("salesForce/updateHistoryEntry", entity);
+                await _httpClient.PostAsJsonAsync("salesForce/updateHistoryEntry", entity);
             }
             catch (Exception)
             {
@@ -357,7 +356,7 @@ namespace RendaTor.API
 
                 var postData = new { code = code };
 
-                var response = await _httpClient.PostAsJsonAsync("salesforce/linkAccount", postData);
+                await _httpClient.PostAsJsonAsync("salesforce/linkAccount", postData);
             }
             catch (Exception)
             {
@@ -387,7 +386,7 @@ namespace RendaTor.API
                 _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", UserContext.Current.UserInfo.bearer);
                 var postData = new { };
 
-                var response = await _httpClient.PostAsJsonAsync("salesforce/revoveOauthToken", postData);
+                await _httpClient.PostAsJsonAsync("salesforce/revoveOauthToken", postData);
             }
             catch (Exception)
             {

@@ -278,7 +278,7 @@ namespace RendaTor.API
             var ts = Utils.GetTimeStamp();
 
             // Cursor coordinates are sent relative to the last shared frame's top-left corner.
-            if (CaptureEngine.GetCursorData(new Rectangle(_currentFrameRect.Left, _currentFrameRect.Top, _currentFrameRect.Width, _currentFrameRect.Height)) is CursorData cursorData)
+            if (CaptureEngine.GetCursorData(_currentFrameRect) is CursorData cursorData)
             {
                 var jsonData = cursorData.ToOverlayMessage(ts, _currentFrameRect).ToJObject();
                 Log.Debug($"<{SocketEvents.UpdateOverlay}>: {jsonData}.");

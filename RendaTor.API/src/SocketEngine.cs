@@ -100,8 +100,6 @@ namespace RendaTor.API
         /// </summary>
         public SocketEngine(string uri, string hostId)
         {
-            var socketUri = uri;
-
             var options = new IO.Options
             {
                 QueryString = $"id={hostId}",
@@ -116,7 +114,7 @@ namespace RendaTor.API
                 Transports = ImmutableList.Create("websocket")
             };
 
-            _socket = IO.Socket(socketUri, options);
+            _socket = IO.Socket(uri, options);
             SetEvents();
         }
 

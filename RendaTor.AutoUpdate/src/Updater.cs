@@ -37,13 +37,12 @@ namespace RendaTor.AutoUpdate
     {
         public static void Initialize()
         {
-            var url = AppcastUrl;
             var entryAssembly = Assembly.GetEntryAssembly();
-            var company = ((AssemblyCompanyAttribute)entryAssembly.GetCustomAttributes(typeof(AssemblyCompanyAttribute), false)[0]);
-            var appName = ((AssemblyProductAttribute)entryAssembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0]);
+            var company = (AssemblyCompanyAttribute)entryAssembly.GetCustomAttributes(typeof(AssemblyCompanyAttribute), false)[0];
+            var appName = (AssemblyProductAttribute)entryAssembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0];
             var version = entryAssembly.GetName().Version;
 
-            WinSparkleApi.win_sparkle_set_appcast_url(url);
+            WinSparkleApi.win_sparkle_set_appcast_url(AppcastUrl);
 
             string appdataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Apps\\RendaTor");
             string appDir = Path.GetDirectoryName(entryAssembly.Location);

@@ -233,8 +233,7 @@ namespace RendaTor.Support.BeamConfiguration.Controls
             var x = radius * Math.Cos(angleRad);
             var y = radius * Math.Sin(angleRad);
 
-            var point = new Point(x, y);
-            return point;
+            return new Point(x, y);
         }
     }
 }
