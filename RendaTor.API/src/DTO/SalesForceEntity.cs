@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace RendaTor.API.DTO
 {
     public class SalesForceEntity
@@ -7,10 +9,10 @@ namespace RendaTor.API.DTO
         /// <summary>
         /// Serialized under the key smLabel.
         /// </summary>
-        [Newtonsoft.Json.JsonProperty("smLabel")]
+        [JsonProperty("smLabel")]
         public string Label { get; set; }
 
-        [Newtonsoft.Json.JsonIgnore]
+        [JsonIgnore]
         public string Empty => string.Empty;
     }
 }

@@ -44,10 +44,6 @@ namespace RendaTor.API.DTO
         public bool knockToJoin { get; set; }
         public bool askForName { get; set; }
         public bool askForEmail { get; set; }
-        /// <summary>
-        /// HostContactInfo is not declared in this file and must exist elsewhere in the namespace
-        /// for this to compile.
-        /// </summary>
         public HostContactInfo hostContactInfo { get; set; }
     }
 
